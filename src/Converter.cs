@@ -83,7 +83,7 @@ namespace PelsaNex
                 }));
         }
 
-        private int convertWav(conversionItem item, Process process, ProcessStartInfo task, string textBox)
+        private int convertWav(conversionItem item, Process process, ProcessStartInfo task, string outputPath)
         {
             string input, output;
             int errors = 0;
@@ -91,7 +91,7 @@ namespace PelsaNex
             setListStatus(item, "Converting");
             input = item.file;
 
-            output = String.Format("{0}\\{1}.raw", textBox, Path.GetFileNameWithoutExtension(input));
+            output = String.Format("{0}\\{1}.raw", outputPath, Path.GetFileNameWithoutExtension(input));
             // Runs through cmd.exe with "/C", so the SoX path is relative to the process working
             // directory, not to the executable's folder. Input and output are quoted so paths with
             // spaces survive.
@@ -125,7 +125,7 @@ namespace PelsaNex
             return errors;
         }
 
-        private int convertWma(conversionItem item, Process process, ProcessStartInfo task, string textBox)
+        private int convertWma(conversionItem item, Process process, ProcessStartInfo task, string outputPath)
         {
             string input, output, temp;
             int errors = 0;
@@ -134,7 +134,7 @@ namespace PelsaNex
             input = item.file;
             // The intermediate WAV goes into the output folder under the same base name, so a
             // user's own WAV of that name there can be overwritten by FFmpeg and then deleted.
-            temp = String.Format("{0}\\{1}.wav", textBox, Path.GetFileNameWithoutExtension(input));
+            temp = String.Format("{0}\\{1}.wav", outputPath, Path.GetFileNameWithoutExtension(input));
             task.Arguments = String.Format(@"/C FFmpeg\ffmpeg -i ""{0}"" ""{1}""", input, temp);
 
             process.StartInfo = task;
@@ -144,7 +144,7 @@ namespace PelsaNex
 
             // Taking the base name of temp gives the same name as the input, e.g. "C:\a\song.wma"
             // becomes "<out>\song.raw".
-            output = String.Format("{0}\\{1}.raw", textBox, Path.GetFileNameWithoutExtension(temp));
+            output = String.Format("{0}\\{1}.raw", outputPath, Path.GetFileNameWithoutExtension(temp));
             task.Arguments = String.Format(@"/C SoX\sox ""{0}"" -r 16k -b 16 -c 1 --endian little ""{1}""", temp, output);
 
             // This check comes after FFmpeg has already run, so the temporary WAV exists and has
