@@ -45,8 +45,7 @@ namespace PelsaNex {
             sourceList.Items.Clear();
             // Print out the available devices
             foreach (var source in sources) {
-                string path = source.ProductName;
-                sourceList.Items.Add(path);
+                sourceList.Items.Add(source.ProductName);
             }
         }
 
@@ -96,7 +95,7 @@ namespace PelsaNex {
             }
 
             // Check if input is selected:
-            if (Convert.ToInt32(sourceList.SelectedIndex) == -1) {
+            if (sourceList.SelectedIndex == -1) {
                 this.sendMessage("Input device", "Select a microphone.", "Information");
                 return;
             }
@@ -235,7 +234,6 @@ namespace PelsaNex {
         
         //Checks for length and filetype
         public string startSaveFile(String name) {
-            string outputFile = "";
             if (this.recording) {
                 sendMessage("Recording in progress", "Can not save during recording.", "Warning");
                 return null;
@@ -250,9 +248,8 @@ namespace PelsaNex {
             }
             // Case-sensitive, so ".RAW" is rejected.
             if (name[length - 3] == '.' && name[length - 2] == 'r' && name[length - 1] == 'a' && name[length] == 'w') {
-                // If security check success
-                outputFile = name;
-                return outputFile;
+                // Name accepted
+                return name;
             }
             sendMessage("Filename rejected","Make sure filename end in: .raw.","Warning");
             return null;
