@@ -120,6 +120,8 @@ namespace PelsaNex {
             // The play button is left out, so playback stays usable during a conversion.
             this.Add.IsEnabled = this.Remove.IsEnabled = this.Clear.IsEnabled = this.Convert.IsEnabled = this.Directory.IsEnabled = value;
             this.record.IsEnabled = refresh.IsEnabled = audioInputBox.IsEnabled = save.IsEnabled = fileText.IsEnabled=value;
+            // Drops are refused too, as they would change the list the conversion thread walks.
+            this.conversionList.AllowDrop = value;
             // The false branch removes the handlers that XAML attached, and the true branch
             // re-adds them. Calls must alternate, or a click would run its handler twice or not at
             // all.
@@ -307,7 +309,7 @@ namespace PelsaNex {
                     }
                 }
             } else {//if no files are dropped, it is impossible to have valid files, thus remove effects.
-                blockingRule = false;
+                blockingRule = true;
             }
             if (blockingRule) {
                 e.Effects = DragDropEffects.None;

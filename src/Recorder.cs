@@ -50,9 +50,6 @@ namespace PelsaNex {
         }
 
         public void recordToTemp(TextBox textBox,ComboBox sourceList) {
-            // The temp file sits in the output folder; with an empty folder this yields
-            // "\tempRec.wav", which is rejected below.
-            this.recordingFile = string.Format("{0}\\tempRec.wav", textBox.Text);
             // Must run before the delete below, since the open WaveFileReader holds tempRec.wav.
             this.stopPlaying();
             if (this.Playback_RecStopped != null) {
@@ -79,6 +76,9 @@ namespace PelsaNex {
                 this.setupPlayer();
                 return;
             }
+            // The temp file sits in the output folder; with an empty folder this yields
+            // "\tempRec.wav", which is rejected below.
+            this.recordingFile = string.Format("{0}\\tempRec.wav", textBox.Text);
             if (textBox.Text == "") {
                 this.sendMessage("No Destination", "No output folder specified.", "Information");
                 return;
@@ -218,6 +218,9 @@ namespace PelsaNex {
             if (this.output != null) {
                 // A paused player is disposed without Stop. The output goes before the reader it
                 // pulls from.
+                // Detached first: a late PlaybackStopped from this player would rebuild it on a
+                // tempRec.wav that is being recorded or saved.
+                this.output.PlaybackStopped -= this.output_PlaybackStopped;
                 if (this.output.PlaybackState == PlaybackState.Playing) {
                     this.output.Stop();
                 }
